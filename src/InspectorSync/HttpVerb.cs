@@ -1,0 +1,15 @@
+namespace InspectorSync
+{
+   
+    public enum HttpVerb
+    {
+        Get,
+        Post,
+        Put,
+        Delete,
+        Head,
+        Option,
+        Patch,
+        Trace
+    }
+}

@@ -1,0 +1,8 @@
+namespace InspectorSync
+{
+    enum LoginType
+    {
+        MicrosoftAccount,
+       ADFS
+    }
+}
