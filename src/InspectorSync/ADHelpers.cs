@@ -11,7 +11,7 @@ namespace InspectorSync
             {
                 SearchScope = SearchScope.Subtree,
                 Filter =
-                    $@"(&(objectCategory=person)(objectClass=user)(memberOf{(recursive ? @":1.2.840.113556.1.4.1941:" : @"=")}{EscapeFilterValue(groupDn)}))",
+                    $@"(&(objectCategory=person)(objectClass=user)(memberOf{(recursive ? @":1.2.840.113556.1.4.1941:=" : @"=")}{EscapeFilterValue(groupDn)}))",
             };
             
             return ds.FindAll();
