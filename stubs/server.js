@@ -77,7 +77,6 @@ function services(req, res, body) {
   }
   if (!(match = url.pathname.match(/^\/api\/Inspectors(?:\/([^/]+))?$/))) return send(404);
   if (!tokens.has((req.headers.authorization || '').replace(/^Bearer /, ''))) return send(401);
-  const index = inspectors.findIndex(i => i.ID === match[1]);
   const { Upn, DisplayName, LoginType } = body ? JSON.parse(body) : {};
   if (!match[1] && req.method === 'GET') {
     const loginType = url.searchParams.get('LoginType');
@@ -89,6 +88,7 @@ function services(req, res, body) {
     console.log(`added ${Upn} (${DisplayName}, ${LoginType})`);
     return send(201, inspector);
   }
+  const index = inspectors.findIndex(i => i.ID === match[1]);
   if (index < 0) return send(404);
   const inspector = inspectors[index];
   if (req.method === 'PUT') {
