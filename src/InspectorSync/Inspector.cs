@@ -25,7 +25,7 @@ namespace InspectorSync
             var displayNameMatch = true;
             if (Program.SyncDisplayNames)
             {
-                displayNameMatch = DisplayName.Equals(inspector.DisplayName);
+                displayNameMatch = string.Equals(DisplayName, inspector.DisplayName);
             }
             return upnMatch && displayNameMatch;
         }

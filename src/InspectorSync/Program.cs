@@ -102,10 +102,12 @@ namespace InspectorSync
                     {
                         foreach (SearchResult member in ADHelpers.GetUsers(entry, group + "," + domainDC, recursive))
                         {
+                            if (!member.Properties.Contains("userPrincipalName"))
+                                continue;
                             directoryInspectors.Add(new Inspector()
                             {
                                 Upn = (string)member.Properties["userPrincipalName"][0],
-                                DisplayName = (string)member.Properties["displayname"][0]
+                                DisplayName = member.Properties.Contains("displayname") ? (string)member.Properties["displayname"][0] : null
                             });
 
                         }

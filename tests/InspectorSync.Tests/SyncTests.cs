@@ -78,6 +78,16 @@ namespace InspectorSync.Tests
         }
 
         [Fact]
+        public void Sync_TakesMembersWithoutDisplayName_AndSkipsThoseWithoutUpn()
+        {
+            // The second run compares the member without a display name with the inspector the first one added.
+            Assert.Equal(0, Sync("s3cret", "-g", "CN=Temps,OU=Groups"));
+            Assert.Equal(0, Sync("s3cret", "-g", "CN=Temps,OU=Groups"));
+            Assert.Equal(new[] { "ann@example.com Ann Lee ADFS", "bob@example.com Bob Smith ADFS", "dana@example.com Dana White MicrosoftAccount", "eve@example.com Eve Park ADFS", "fay@example.com  ADFS" },
+                ServiceInspectors());
+        }
+
+        [Fact]
         public void Sync_WrongPassword_Fails_AndChangesNothing()
         {
             Assert.Equal(1, Sync("wrong"));
