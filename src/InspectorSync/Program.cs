@@ -66,15 +66,14 @@ namespace InspectorSync
             //################ Get Token
             try
             {
-                var organization = organizationName;
-                var dataContext = client.DownloadString($"{Settings.Default.TenancyServiceUrl}/api/v1/tenants/{organization}/public");
-                var info = Newtonsoft.Json.JsonConvert.DeserializeObject<TenantInfoResource>(dataContext);
+                var tenantInfoJson = client.DownloadString($"{Settings.Default.TenancyServiceUrl}/api/v1/tenants/{organizationName}/public");
+                var info = Newtonsoft.Json.JsonConvert.DeserializeObject<TenantInfoResource>(tenantInfoJson);
                 var identityServer = info.Auth0Domain;
                 taskServices = info.Services.Find(t => t.Name == "TaskServices");
 
                 client.Headers[HttpRequestHeader.ContentType] = @"application/x-www-form-urlencoded; charset=UTF-8";
-                var ad = new Uri(new Uri(identityServer), "oauth/ro");
-                token = Newtonsoft.Json.Linq.JObject.Parse(client.UploadString(ad, $@"client_id={taskServices.Auth0AppClientId}&username={Uri.EscapeDataString(username)}&password={Uri.EscapeDataString(password)}&connection=Username-Password-Authentication&grant_type=password&scope=openid%20profile"))?["id_token"]?.ToString();
+                var tokenEndpoint = new Uri(new Uri(identityServer), "oauth/ro");
+                token = Newtonsoft.Json.Linq.JObject.Parse(client.UploadString(tokenEndpoint, $@"client_id={taskServices.Auth0AppClientId}&username={Uri.EscapeDataString(username)}&password={Uri.EscapeDataString(password)}&connection=Username-Password-Authentication&grant_type=password&scope=openid%20profile"))?["id_token"]?.ToString();
                 if (String.IsNullOrEmpty(token))
                 {
                     return 5;
