@@ -125,7 +125,7 @@ namespace InspectorSync
                         request.Method = "DELETE";
                         request.Headers.Add(HttpRequestHeader.Authorization, $@"Bearer {token}");
                         request.ContentType = ContentType;
-                        var result = (HttpWebResponse)request.GetResponse();
+                        request.GetResponse();
                     }
                     catch (Exception exception)
                     {
